@@ -1,0 +1,20 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+[StructLayout(LayoutKind.Sequential, Size = 24)]
+[NativeCppClass]
+internal struct CMFCRestoredTabInfo
+{
+    // Methods
+    [SpecialName]
+    public unsafe static void ctor(CMFCRestoredTabInfo* self, CMFCRestoredTabInfo* other)
+    {
+        Module1.CopyRestoredTabInfo(self, other);
+    }
+
+    [SpecialName]
+    public unsafe static void dtor(CMFCRestoredTabInfo* self)
+    {
+        Module1.destructor((ATL.StringData*)self);
+    }
+}

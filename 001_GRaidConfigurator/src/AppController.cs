@@ -14,6 +14,10 @@ using GRaidConfigurator.Util;
 
 namespace GRaidConfigurator
 {
+    public delegate void StartUpdateFirmwareHandler(bool didDownload);
+    public delegate void DeviceInfoUpdatedHandler();
+    public delegate void DeviceEventHandler();
+
     class AppController
     {
         private static readonly AppController instance = new AppController();
@@ -375,7 +379,7 @@ namespace GRaidConfigurator
                     fwUpdater.appcast = appcast;
                     //To avoid firmware update failed if there is a dialog showing in front of UpdateForm, Logo Bar won't respond   
                     appUpdater.CloseUpdatesForm();
-                    fwUpdater.ShowMainForm(false);
+                    fwUpdater.ShowMainForm(false, null);
                 });
             });
         }
@@ -405,7 +409,7 @@ namespace GRaidConfigurator
         internal void ShowCheckingFWDialog()
         {
             FirmwareUpdater fwUpdater = FirmwareUpdater.Instance;
-            fwUpdater.ShowUpdatesForm("checking");
+            fwUpdater.ShowUpdatesForm("checking", null);
         }
 
         

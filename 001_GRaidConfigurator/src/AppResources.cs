@@ -7,7 +7,6 @@ using System.Globalization;
 using System.Threading;
 using GRaidConfigurator.Properties;
 using System.IO;
-using grlib;
 
 namespace GRaidConfigurator
 {

@@ -7,6 +7,9 @@ using MRG.Controls.UI;
 
 namespace GRaidConfigurator.Forms
 {
+    public delegate void BeforeResizeWindowHandler();
+    public delegate void AfterResizeWindowHandler();
+
     /// <summary>
     /// Base form giving derived windows translated text, dialogs over a dimming overlay, busy
     /// indicators and animated resizing. The overlay, the timer and the indicators are created

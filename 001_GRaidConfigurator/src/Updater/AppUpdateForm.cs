@@ -9,6 +9,12 @@ using mshtml;
 
 namespace GRaidConfigurator.Updater
 {
+    public delegate void SkipUpdateHandler();
+    public delegate void RemindMeLaterHandler();
+    public delegate void InstallUpdateHandler();
+    public delegate void DownloadHandler();
+    public delegate void CancelDownloadHandler();
+
     /// <summary>
     /// The form has four pages in one tab control: release notes with skip, remind and install;
     /// download progress; up to date; and error. Callers choose the starting page through

@@ -1,10 +1,85 @@
 using System;
+using System.IO;
 using System.Runtime.InteropServices;
 
 namespace ZenvoVex.API
 {
     public class Firmware
     {
+        private const int HEADER_LENGTH = 176;
+        private const int CHUNK_LENGTH = 4096;
+
+        /// <summary>
+        /// Checks the image in filename and writes it to the enclosure, then reconnects it so the
+        /// new firmware runs. A missing, incomplete or damaged image is refused through onMessage.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe static bool Update1092R(int deviceNum, string filename, ProgressCallback onProgress, ErrorCallback onMessage, CompleteCallback onComplete)
+        {
+            byte[] image;
+            try
+            {
+                image = File.ReadAllBytes(filename);
+            }
+            catch (Exception e)
+            {
+                onMessage?.Invoke(e.Message);
+                return false;
+            }
+            if (image.Length < HEADER_LENGTH || HEADER_LENGTH + ((uint)image[148] << 24 | (uint)image[149] << 16 | (uint)image[150] << 8 | image[151]) > image.Length)
+            {
+                onMessage?.Invoke("The firmware image is incomplete.");
+                return false;
+            }
+            fixed (byte* buffer = image)
+            {
+                if (!checkConfigTable(buffer))
+                {
+                    onMessage?.Invoke("The firmware image's configuration table is damaged.");
+                    return false;
+                }
+                if (!checkFirmwareStructure(buffer))
+                {
+                    onMessage?.Invoke("The firmware image is damaged.");
+                    return false;
+                }
+
+                lock (API.m_lock)
+                {
+                    cmdPacket cmd;
+                    for (int offset = 0; offset < image.Length; offset += CHUNK_LENGTH)
+                    {
+                        Module1.SetupWriteCommand(&cmd, Module1.CMD_WRITE_FIRMWARE, (uint)Math.Min(CHUNK_LENGTH, image.Length - offset));
+                        SetBigEndian(cmd.Cdb + 2, (uint)offset);
+                        if (!Device.Execute(deviceNum, &cmd, buffer + offset))
+                        {
+                            onMessage?.Invoke("The enclosure did not take the firmware.");
+                            return false;
+                        }
+                        onProgress?.Invoke(offset * 100 / image.Length);
+                    }
+                    Module1.SetupWriteCommand(&cmd, Module1.CMD_UPDATE_FIRMWARE, 0);
+                    SetBigEndian(cmd.Cdb + 2, (uint)image.Length);
+                    if (!Device.ExecuteAndReconnect(deviceNum, &cmd, null, Device.RECONNECT_TIME))
+                    {
+                        onMessage?.Invoke("The enclosure did not take the firmware.");
+                        return false;
+                    }
+                }
+            }
+            onProgress?.Invoke(100);
+            onComplete?.Invoke();
+            return true;
+        }
+
+        private unsafe static void SetBigEndian(byte* target, uint value)
+        {
+            for (int i = 0; i < 4; i++)
+            {
+                target[i] = (byte)(value >> (24 - 8 * i));
+            }
+        }
+
         [return: MarshalAs(UnmanagedType.U1)]
         private unsafe static bool checkConfigTable(byte *tempBuffer)
         {

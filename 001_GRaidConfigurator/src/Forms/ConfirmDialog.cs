@@ -62,11 +62,13 @@ namespace GRaidConfigurator.Forms
             this.lbl_title.Font = new Font("Microsoft Sans Serif", 8.5F, FontStyle.Bold);
             this.lbl_title.Location = new Point(16, 16);
             this.lbl_title.Name = "lbl_title";
+            this.lbl_title.UseMnemonic = false;
             // 
             // lbl_desc
             // 
             this.lbl_desc.Location = new Point(16, 40);
             this.lbl_desc.Name = "lbl_desc";
+            this.lbl_desc.UseMnemonic = false;
             this.lbl_desc.Size = new Size(380, 60);
             this.lbl_desc.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             // 

@@ -181,8 +181,12 @@ namespace GRaidConfigurator.Updater
 
         }
 
+        /// <summary>
+        /// Returns once the form exists, so a check that follows sees it and does not open another.
+        /// </summary>
         public void ShowUpdatesForm(string startUpPage, Action<AppUpdateForm> OnFormCreated)
         {
+            ManualResetEvent formCreated = new ManualResetEvent(false);
             Thread thread = new Thread(() =>
             {
                 form = new AppUpdateForm();
@@ -198,6 +202,7 @@ namespace GRaidConfigurator.Updater
                 {
                     OnFormCreated.Invoke(form);
                 }
+                formCreated.Set();
 
                 form.BringToFront();
                 form.ShowDialog();
@@ -212,6 +217,7 @@ namespace GRaidConfigurator.Updater
 
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
+            formCreated.WaitOne();
         }
 
         public void CloseUpdatesForm()

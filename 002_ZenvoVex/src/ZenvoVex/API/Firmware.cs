@@ -26,7 +26,7 @@ namespace ZenvoVex.API
                 onMessage?.Invoke(e.Message);
                 return false;
             }
-            if (image.Length < HEADER_LENGTH || HEADER_LENGTH + ((uint)image[148] << 24 | (uint)image[149] << 16 | (uint)image[150] << 8 | image[151]) > image.Length)
+            if (image.Length < HEADER_LENGTH || HEADER_LENGTH + (long)((uint)image[148] << 24 | (uint)image[149] << 16 | (uint)image[150] << 8 | image[151]) > image.Length)
             {
                 onMessage?.Invoke("The firmware image is incomplete.");
                 return false;

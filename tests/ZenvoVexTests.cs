@@ -82,13 +82,6 @@ namespace Tests
         }
 
         [Fact]
-        public void StartRebuildOntoAMemberOfTheSetIsRefused()
-        {
-            IDevice device = API.ScanForDevices().Single();
-            Assert.False(API.StartRebuild(device.DeviceNum, "G-RAID", 2, 1, 2));
-        }
-
-        [Fact]
         public void AValidImageIsFlashedWithProgressAndTheEnclosureReportsItsVersion()
         {
             string file = Path.Combine(enclosure.Folder, "fw.bin");

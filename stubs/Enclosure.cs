@@ -185,10 +185,11 @@ namespace Stubs
                         {
                             XElement d = disks[port];
                             string state = State(d);
+                            bool target = (int?)rebuild?.Attribute("target") == port;
                             w.Seek(port * 76, SeekOrigin.Begin);
-                            w.Write((byte)(state == "failed" ? 2 : state == "removed" ? 3 : (int?)rebuild?.Attribute("target") == port ? 1 : 0));
+                            w.Write((byte)(state == "failed" ? 2 : state == "removed" ? 3 : target ? 1 : 0));
                             w.Write((byte)(state == "removed" ? 0 : 1));
-                            w.Write((byte)(IsMember(d) || (int?)rebuild?.Attribute("target") == port ? 1 : 0));
+                            w.Write((byte)(IsMember(d) || target ? 1 : 0));
                             w.Write((byte)0);
                             w.Write(state == "removed" ? 0 : (ulong)d.Attribute("capacity"));
                             WriteAscii(w, state == "removed" ? "" : (string)d.Attribute("model"), 40);

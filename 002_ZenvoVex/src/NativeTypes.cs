@@ -54,7 +54,6 @@ internal unsafe struct _PORT_STATUS
 [StructLayout(LayoutKind.Explicit, Pack = 1, Size = 653)]
 internal unsafe struct DEVICE_TABLE_
 {
-    public const int MAX_PORTS = 5;
     public const int NAME_LENGTH = 16;
 
     [FieldOffset(0)] public ATL.StringData DevicePath;
@@ -80,6 +79,6 @@ internal unsafe struct DEVICE_TABLE_
     [FieldOffset(111)] public fixed byte RaidSetName[NAME_LENGTH];
 
     // Port status
-    [FieldOffset(269)] public _PORT_STATUS Ports;     // MAX_PORTS entries
+    [FieldOffset(269)] public _PORT_STATUS Ports;     // five entries, 76 bytes apart
     [FieldOffset(649)] public int NumPorts;
 }

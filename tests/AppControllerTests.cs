@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Management;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using GRaidConfigurator;
@@ -92,6 +94,49 @@ namespace Tests
             {
                 controller.UnRegisterDeviceNotification();
             }
+        }
+
+        /// <summary>
+        /// Both watchers report a removal at the same moment, twenty times over (outside a rebuild);
+        /// once the refreshes are done, no timer is left firing.
+        /// </summary>
+        [Fact]
+        public void RemovalsArrivingTogetherLeaveNoTimerFiring()
+        {
+            BindingFlags inside = BindingFlags.NonPublic | BindingFlags.Instance;
+            EventArrivedEventArgs removal = (EventArrivedEventArgs)Activator.CreateInstance(typeof(EventArrivedEventArgs), inside, null, new[] {
+                Activator.CreateInstance(typeof(ManagementBaseObject), inside, null, new object[] { "__InstanceDeletionEvent", new PropertyData[0] }, null) }, null);
+            EventArrivedEventHandler deviceChangeEvent = (EventArrivedEventHandler)Delegate.CreateDelegate(typeof(EventArrivedEventHandler), controller,
+                typeof(AppController).GetMethod("DeviceChangeEvent", inside));
+            typeof(AppController).GetField("skipInstanceDeletionEvent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            int refreshes = 0;
+            controller.OnDeviceEvent = () => Interlocked.Increment(ref refreshes);
+
+            for (int burst = 0; burst < 20; burst++)
+            {
+                int ready = 0;
+                bool go = false;
+                Thread[] watchers = Enumerable.Range(0, 2).Select(i => new Thread(() =>
+                {
+                    Interlocked.Increment(ref ready);
+                    while (!Volatile.Read(ref go))
+                    {
+                    }
+                    deviceChangeEvent(null, removal);
+                })).ToArray();
+                Array.ForEach(watchers, w => w.Start());
+                while (Volatile.Read(ref ready) < 2)
+                {
+                }
+                Volatile.Write(ref go, true);
+                Array.ForEach(watchers, w => w.Join());
+                Thread.Sleep(150);
+            }
+            Thread.Sleep(500);
+            int settled = refreshes;
+            Thread.Sleep(500);
+
+            Assert.Equal(settled, refreshes);
         }
 
         [Theory]

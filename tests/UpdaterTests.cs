@@ -117,6 +117,32 @@ namespace Tests
         }
 
         [Fact]
+        public async Task ACancelledCheckDoesNotStopTheNextOne()
+        {
+            Serve("1.0.0", "140102030000", TestEnclosure.MakeImage("140102030000"));
+            Task check = controller.CheckUpdates(null);
+            WaitFor(() => Application.OpenForms.OfType<AppUpdateForm>().Any());
+            OpenForm().Invoke(OpenForm().CancelDownload);
+            await check;
+
+            await controller.CheckUpdates(null);
+            WaitFor(() => Page() == 2);
+        }
+
+        [Fact]
+        public void ADamagedDownloadShowsTheDownloadError()
+        {
+            Serve("1.1.0", "140102030000", TestEnclosure.MakeImage("140102030000"));
+            File.WriteAllText(Path.Combine(enclosure.Folder, "server", "app.zip"), "not a zip");
+            AppUpdater.Instance.CheckAllUpdates(appcast => false, appcast => "", appcast => throw new Exception("no firmware step"));
+            WaitFor(() => Page() == 0);
+
+            AppUpdateForm form = OpenForm();
+            _ = Task.Run(() => form.Download());
+            WaitFor(() => Page() == 3);
+        }
+
+        [Fact]
         public async Task ANewerFirmwareIsDownloadedAndFlashedToTheEnclosure()
         {
             Serve("1.0.0", "140103000000", TestEnclosure.MakeImage("140103000000"));
@@ -160,6 +186,7 @@ namespace Tests
         [InlineData("1601000000000000", true)]   // "16": fw1092grrt3uc
         [InlineData("1603000000000000", false)]
         [InlineData("1501000000000000", false)]  // "15" is never offered
+        [InlineData("14010203", true)]           // shorter than the offered version
         public void FirmwareTypesPickTheirOwnItem(string current, bool newer)
         {
             FirmwareUpdater updater = FirmwareUpdater.Instance;

@@ -24,6 +24,6 @@ namespace GRaidConfigurator
 		public static String URL_SUPPORT = "https://support.vendor.example";
 
         // Appcast URL
-		public static string URL_APPCAST = "http://support.vendor.example/sites/default/files/downloads/grrtu/win/appcast.xml";
+		public static string URL_APPCAST = "https://support.vendor.example/sites/default/files/downloads/grrtu/win/appcast.xml";
     }
 }

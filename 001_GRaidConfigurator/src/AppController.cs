@@ -152,12 +152,16 @@ namespace GRaidConfigurator
             StopMonitorDeviceStatus();
 
             // A rebuild makes disks drop off and reappear, so removal notifications are suppressed
-            // until DeviceChangeEvent next sees a creation event.
+            // until DeviceChangeEvent next sees a creation event, or until the rebuild fails to start.
             skipInstanceDeletionEvent = true;
             await Task.Run(() =>
             {
                 success = API.StartRebuild((int)device.DeviceNum, raidsetName, device.GetNumDisks(), sourceDiskId, targetDiskId);
             });
+            if (!success)
+            {
+                skipInstanceDeletionEvent = false;
+            }
 
             return success;
         }
@@ -270,36 +274,36 @@ namespace GRaidConfigurator
                     }
                     return;
                 }
-            }
-            // Any event that gets past the filter above clears the rebuild suppression, so one
-            // creation event during a rebuild re-enables normal handling of later removals.
-            skipInstanceDeletionEvent = false;
-            // A pending debounce timer means a refresh is already scheduled, so further events in
-            // a burst are merged into that single refresh.
-            if (aTimer != null)
-                return;
+                // Any event that gets past the filter above clears the rebuild suppression, so one
+                // creation event during a rebuild re-enables normal handling of later removals.
+                skipInstanceDeletionEvent = false;
+                // A pending debounce timer means a refresh is already scheduled, so further events in
+                // a burst are merged into that single refresh.
+                if (aTimer != null)
+                    return;
 
-            // Stop Monitoring while changing is in process
-            StopMonitorDeviceStatus();
+                // Stop Monitoring while changing is in process
+                StopMonitorDeviceStatus();
 
-            // Insertions wait 5 seconds so the enclosure can finish enumerating before the refresh
-            // runs. Removals refresh after 100 ms so a vanished device drops off quickly.
-            int intr = 5000;
-            if (e.NewEvent.ClassPath.ClassName == "__InstanceDeletionEvent")
-            {
-                intr = 100;
-            }
+                // Insertions wait 5 seconds so the enclosure can finish enumerating before the refresh
+                // runs. Removals refresh after 100 ms so a vanished device drops off quickly.
+                int intr = 5000;
+                if (e.NewEvent.ClassPath.ClassName == "__InstanceDeletionEvent")
+                {
+                    intr = 100;
+                }
 
-            try
-            {
-                aTimer = new System.Timers.Timer();
-                aTimer.Elapsed += new ElapsedEventHandler(OnTimedDeviceEvent);
-                aTimer.Interval = intr;
-                aTimer.Enabled = true;
-                aTimer.Start();
-            }
-            catch
-            {
+                try
+                {
+                    aTimer = new System.Timers.Timer();
+                    aTimer.Elapsed += new ElapsedEventHandler(OnTimedDeviceEvent);
+                    aTimer.Interval = intr;
+                    aTimer.Enabled = true;
+                    aTimer.Start();
+                }
+                catch
+                {
+                }
             }
         }
 

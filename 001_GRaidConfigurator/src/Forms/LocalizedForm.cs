@@ -51,10 +51,12 @@ namespace GRaidConfigurator.Forms
                 try
                 {
                     const float defaultDpi = 96;
-                    Graphics graphics = CreateGraphics();
-                    float dpix = graphics.DpiX;
-                    float dpiy = graphics.DpiY;
-                    scalingFactor = dpiy / defaultDpi;
+                    using(Graphics graphics = CreateGraphics())
+                    {
+                        float dpix = graphics.DpiX;
+                        float dpiy = graphics.DpiY;
+                        scalingFactor = dpiy / defaultDpi;
+                    }
                 } catch
                 {
                     scalingFactor = 1;
@@ -124,10 +126,9 @@ namespace GRaidConfigurator.Forms
             shrinkWindowWidth = targetWindowWidth < Width;
             shrinkWindowHeight = targetWindowHeight < Height;
 
-            // A distance under 5 gives a step of 0, so that axis never moves and the timer stops
-            // on its first tick, leaving the size short of the target.
-            deltaX = Math.Abs(targetWindowWidth - Width) / 5;
-            deltaY = Math.Abs(targetWindowHeight - Height) / 5;
+            // A distance under 5 still moves one pixel per tick, so the size reaches the target.
+            deltaX = Math.Max(1, Math.Abs(targetWindowWidth - Width) / 5);
+            deltaY = Math.Max(1, Math.Abs(targetWindowHeight - Height) / 5);
 
             timer1.Interval = 40;
             timer1.Enabled = true;

@@ -75,6 +75,11 @@ namespace GRaidConfigurator.Updater
             else
             {
                 Console.Write("Error");
+                if (!cancelUpdate)
+                {
+                    ShowDownloadError();
+                    return;
+                }
             }
 
             System.Threading.Thread.Sleep(1000);
@@ -126,8 +131,10 @@ namespace GRaidConfigurator.Updater
             string tempFile = Path.Combine(Path.GetTempPath(), fileName);
             try
             {
-                var client = new WebClient();
-                client.DownloadFile(item.ReleaseNotesLink, tempFile);
+                using (var client = new WebClient())
+                {
+                    client.DownloadFile(item.ReleaseNotesLink, tempFile);
+                }
                 if (File.Exists(tempFile))
                 {
                     return File.ReadAllText(tempFile);
@@ -337,6 +344,7 @@ namespace GRaidConfigurator.Updater
         }
         protected virtual void DownloadCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            client.Dispose();
             if (e.Cancelled)
             {
                 CloseUpdatesForm();
@@ -452,16 +460,23 @@ namespace GRaidConfigurator.Updater
         protected virtual bool Unzip(string zipFile)
         {
 
-            using (ZipArchive archive = System.IO.Compression.ZipFile.OpenRead(zipFile))
+            try
             {
-                foreach (ZipArchiveEntry entry in archive.Entries)
+                using (ZipArchive archive = System.IO.Compression.ZipFile.OpenRead(zipFile))
                 {
-                    if (entry.FullName.EndsWith(".msi", StringComparison.OrdinalIgnoreCase))
+                    foreach (ZipArchiveEntry entry in archive.Entries)
                     {
-                        tempFile = Path.Combine(ExtractPath, entry.FullName);
-                        break;
+                        if (entry.FullName.EndsWith(".msi", StringComparison.OrdinalIgnoreCase))
+                        {
+                            tempFile = Path.Combine(ExtractPath, entry.FullName);
+                            break;
+                        }
                     }
                 }
+            }
+            catch
+            {
+                return false;
             }
 
             if (tempFile != null)
@@ -500,6 +515,10 @@ namespace GRaidConfigurator.Updater
                 foreach (FileInfo file in downloadedMessageInfo.GetFiles())
                 {
                     file.Delete();
+                }
+                foreach (DirectoryInfo folder in downloadedMessageInfo.GetDirectories())
+                {
+                    folder.Delete(true);
                 }
             }
             catch

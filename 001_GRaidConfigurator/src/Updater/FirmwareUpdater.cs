@@ -26,6 +26,7 @@ namespace GRaidConfigurator.Updater
         public void Reset()
         {
             FirmwareVersions.Clear();
+            cancelUpdate = false;
         }
         
         public void SetFirmwareVersions(string type, string version)
@@ -94,7 +95,7 @@ namespace GRaidConfigurator.Updater
                     {
                         if (CompareVersions(item.Version, entry.Value))
                         {
-                            item.CurrentVersion = entry.Value.Substring(0, item.Version.Length);
+                            item.CurrentVersion = entry.Value.Substring(0, Math.Min(item.Version.Length, entry.Value.Length));
                             hasNewer = true;
                         }
                     }
@@ -138,6 +139,12 @@ namespace GRaidConfigurator.Updater
             else
             {
                 Console.Write("Error");
+                if (!cancelUpdate)
+                {
+                    callback(false);
+                    ShowDownloadError();
+                    return;
+                }
             }
 
             System.Threading.Thread.Sleep(1000);
@@ -254,16 +261,23 @@ namespace GRaidConfigurator.Updater
         {
 
 
-            using (ZipArchive archive = System.IO.Compression.ZipFile.OpenRead(zipFile))
+            try
             {
-                foreach (ZipArchiveEntry entry in archive.Entries)
+                using (ZipArchive archive = System.IO.Compression.ZipFile.OpenRead(zipFile))
                 {
-                    if (entry.FullName.EndsWith(".bin", StringComparison.OrdinalIgnoreCase))
+                    foreach (ZipArchiveEntry entry in archive.Entries)
                     {
-                        tempFile = Path.Combine(ExtractPath, entry.FullName);
-                        break;
+                        if (entry.FullName.EndsWith(".bin", StringComparison.OrdinalIgnoreCase))
+                        {
+                            tempFile = Path.Combine(ExtractPath, entry.FullName);
+                            break;
+                        }
                     }
                 }
+            }
+            catch
+            {
+                return false;
             }
 
             if (tempFile != null)

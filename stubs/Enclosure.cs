@@ -1,7 +1,7 @@
 // Stand-in for the RAID enclosure itself, the device that ZenvoVex talks to. Each connected
 // enclosure is one XML file in the folder that the GRAID_ENCLOSURES environment variable names
 // (by default "enclosures" beside the program). It answers the command blocks that ZenvoVex's
-// Module1 sends, and writes what changes back to its file.
+// NativeModule sends, and writes what changes back to its file.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -77,10 +77,10 @@ namespace Tests
             SetBigEndian(image, 148, (uint)codeLength);
             fixed (byte* code = &image[176])
             {
-                SetBigEndian(image, 152, Module1.GetCrc32(code, (uint)Math.Min(codeLength, 61440)));
+                SetBigEndian(image, 152, NativeModule.GetCrc32(code, (uint)Math.Min(codeLength, 61440)));
                 if (codeLength > 61440)
                 {
-                    SetBigEndian(image, 168, Module1.GetCrc32(code + 61440, (uint)(codeLength - 61440)));
+                    SetBigEndian(image, 168, NativeModule.GetCrc32(code + 61440, (uint)(codeLength - 61440)));
                 }
             }
             image[127] = Checksum(image, 0, 127, 126);

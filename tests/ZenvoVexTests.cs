@@ -142,7 +142,7 @@ namespace Tests
         {
             fixed (byte* data = System.Text.Encoding.ASCII.GetBytes("123456789"))
             {
-                Assert.Equal(0xCBF43926u, Module1.GetCrc32(data, 9));
+                Assert.Equal(0xCBF43926u, NativeModule.GetCrc32(data, 9));
             }
         }
     }

@@ -9,12 +9,12 @@ internal struct CMFCRestoredTabInfo
     [SpecialName]
     public unsafe static void ctor(CMFCRestoredTabInfo* self, CMFCRestoredTabInfo* other)
     {
-        Module1.CopyRestoredTabInfo(self, other);
+        NativeModule.CopyRestoredTabInfo(self, other);
     }
 
     [SpecialName]
     public unsafe static void dtor(CMFCRestoredTabInfo* self)
     {
-        Module1.destructor((ATL.StringData*)self);
+        NativeModule.destructor((ATL.StringData*)self);
     }
 }

@@ -6,8 +6,8 @@ using System.Runtime.InteropServices;
 namespace ATL
 {
     /// <summary>
-    /// A string slot of 4 bytes: it holds a handle into Module1's string table, which
-    /// Module1.AssignString fills and Module1.destructor frees; 0 is the empty string.
+    /// A string slot of 4 bytes: it holds a handle into NativeModule's string table, which
+    /// NativeModule.AssignString fills and NativeModule.destructor frees; 0 is the empty string.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     internal struct StringData
@@ -16,7 +16,7 @@ namespace ATL
 
         public override string ToString()
         {
-            return Module1.GetString(Handle);
+            return NativeModule.GetString(Handle);
         }
     }
 }

@@ -39,7 +39,7 @@ namespace ZenvoVex.API
         public static unsafe bool ChangeMode(int deviceNum, byte mode, string raidsetName, int numDisks)
         {
             cmdPacket cmd;
-            Module1.SetupWriteCommand(&cmd, Module1.CMD_SET_MODE, DEVICE_TABLE_.NAME_LENGTH);
+            NativeModule.SetupWriteCommand(&cmd, NativeModule.CMD_SET_MODE, DEVICE_TABLE_.NAME_LENGTH);
             cmd.Cdb[2] = mode;
             cmd.Cdb[3] = (byte)numDisks;
             return SendWithName(deviceNum, &cmd, raidsetName, Device.MODE_RECONNECT_TIME);
@@ -52,7 +52,7 @@ namespace ZenvoVex.API
         public static unsafe bool StartRebuild(int deviceNum, string raidsetName, int numDisks, int sourceDiskId, int targetDiskId)
         {
             cmdPacket cmd;
-            Module1.SetupWriteCommand(&cmd, Module1.CMD_REBUILD, DEVICE_TABLE_.NAME_LENGTH);
+            NativeModule.SetupWriteCommand(&cmd, NativeModule.CMD_REBUILD, DEVICE_TABLE_.NAME_LENGTH);
             cmd.Cdb[2] = (byte)Device.GetPortNumber(sourceDiskId);
             cmd.Cdb[3] = (byte)Device.GetPortNumber(targetDiskId);
             cmd.Cdb[4] = (byte)numDisks;

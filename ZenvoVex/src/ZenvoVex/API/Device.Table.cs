@@ -15,29 +15,29 @@ namespace ZenvoVex.API
         internal const ushort MODE_RECONNECT_TIME = 1;
         internal const ushort RECONNECT_TIME = 3;
 
-        internal static unsafe DEVICE_TABLE_* uiDeviceTable = Module1.NewDeviceTable();
+        internal static unsafe DEVICE_TABLE_* uiDeviceTable = NativeModule.NewDeviceTable();
         internal static int uiNumDevices;
 
         internal static unsafe void InitializeDeviceTable()
         {
-            for (int i = 0; i < Module1.numDevices; i++)
+            for (int i = 0; i < NativeModule.numDevices; i++)
             {
-                DEVICE_TABLE_* device = Module1.deviceTable + i;
-                Module1.destructor(&device->DevicePath);
-                Module1.destructor(&device->Name);
-                Module1.destructor(&device->SerialNumber);
+                DEVICE_TABLE_* device = NativeModule.deviceTable + i;
+                NativeModule.destructor(&device->DevicePath);
+                NativeModule.destructor(&device->Name);
+                NativeModule.destructor(&device->SerialNumber);
                 *device = default;
             }
-            Module1.numDevices = 0;
+            NativeModule.numDevices = 0;
         }
 
         internal static unsafe void UpdateUiDeviceTable()
         {
-            for (int i = 0; i < Module1.numDevices; i++)
+            for (int i = 0; i < NativeModule.numDevices; i++)
             {
-                CopyDeviceTable(Module1.deviceTable + i, uiDeviceTable + i, true, true, true);
+                CopyDeviceTable(NativeModule.deviceTable + i, uiDeviceTable + i, true, true, true);
             }
-            uiNumDevices = Module1.numDevices;
+            uiNumDevices = NativeModule.numDevices;
         }
 
         /// <summary>
@@ -49,11 +49,11 @@ namespace ZenvoVex.API
             for (int i = 0; i < uiNumDevices; i++)
             {
                 DEVICE_TABLE_* device = uiDeviceTable + i;
-                if (identifyAll && ReadPage(device, Module1.PAGE_CAPACITY, 33, 72))
+                if (identifyAll && ReadPage(device, NativeModule.PAGE_CAPACITY, 33, 72))
                 {
                     device->DeviceSizeGB = (ushort)(device->VolumeCapacity >> 30);
                 }
-                if (ReadPage(device, Module1.PAGE_RAID, 105, 164) && ReadPage(device, Module1.PAGE_PORTS, 269, 384))
+                if (ReadPage(device, NativeModule.PAGE_RAID, 105, 164) && ReadPage(device, NativeModule.PAGE_PORTS, 269, 384))
                 {
                     int numPhysicalDisks = 0;
                     for (int port = 0; port < device->NumPorts; port++)
@@ -68,8 +68,8 @@ namespace ZenvoVex.API
         private static unsafe bool ReadPage(DEVICE_TABLE_* device, byte page, int offset, uint length)
         {
             cmdPacket cmd;
-            Module1.SetupReadCommand(&cmd, page, length);
-            return Module1.SendCommand(device, &cmd, (byte*)device + offset);
+            NativeModule.SetupReadCommand(&cmd, page, length);
+            return NativeModule.SendCommand(device, &cmd, (byte*)device + offset);
         }
 
         internal static unsafe List<IDevice> GetDevices()
@@ -89,7 +89,7 @@ namespace ZenvoVex.API
         /// </summary>
         internal static unsafe bool Execute(int deviceNum, cmdPacket* cmd, byte* data)
         {
-            return deviceNum >= 0 && deviceNum < uiNumDevices && Module1.SendCommand(uiDeviceTable + deviceNum, cmd, data);
+            return deviceNum >= 0 && deviceNum < uiNumDevices && NativeModule.SendCommand(uiDeviceTable + deviceNum, cmd, data);
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace ZenvoVex.API
 
             RAIDSet raidSet = new RAIDSet();
             raidSet.Mode = device->Mode;
-            raidSet.Name = Module1.GetAscii(device->RaidSetName, DEVICE_TABLE_.NAME_LENGTH);
+            raidSet.Name = NativeModule.GetAscii(device->RaidSetName, DEVICE_TABLE_.NAME_LENGTH);
             raidSet.Status = device->VolumeStatus;
             raidSet.Volumes = device->Volumes;
             raidSet.VHDDReason = device->VHDDReason;
@@ -131,8 +131,8 @@ namespace ZenvoVex.API
             {
                 _PORT_STATUS* status = &device->Ports + port;
                 Disk disk = new Disk();
-                disk.ModelNumber = Module1.GetAscii(status->Model, 40);
-                disk.SerialNumber = Module1.GetAscii(status->Serial, 20);
+                disk.ModelNumber = NativeModule.GetAscii(status->Model, 40);
+                disk.SerialNumber = NativeModule.GetAscii(status->Serial, 20);
                 disk.Capacity = status->Capacity;
                 disk.Status = status->Status;
                 disk.DiskType = status->DiskType;

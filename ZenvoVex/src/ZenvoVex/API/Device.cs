@@ -156,7 +156,7 @@ namespace ZenvoVex.API
         internal static void ScanDevices()
         {
             Device.InitializeDeviceTable();
-            Module1.EnumDevice();
+            NativeModule.EnumDevice();
             Device.UpdateUiDeviceTable();
             Device.IdentifyDevice(true);
         }
@@ -187,31 +187,31 @@ namespace ZenvoVex.API
 
         internal static unsafe void Reconnect(cmdPacket* cmd, ushort autoReconnectTime)
         {
-            Module1.SetupReconnectCommand(cmd, 255, 0xff, autoReconnectTime);
+            NativeModule.SetupReconnectCommand(cmd, 255, 0xff, autoReconnectTime);
         }
 
         internal static unsafe void CopyDeviceTable(DEVICE_TABLE_* s_device, DEVICE_TABLE_* t_device, [MarshalAs(UnmanagedType.U1)] bool copyCapaStatus, [MarshalAs(UnmanagedType.U1)] bool copyRaidStatus, [MarshalAs(UnmanagedType.U1)] bool copyDiskStatus)
         {
-            Module1.AssignString((ATL.StringData*)t_device, (ATL.StringData*)s_device);
-            Module1.AssignString((ATL.StringData*)((nint)t_device + (nint)4), (ATL.StringData*)((nint)s_device + (nint)4));
+            NativeModule.AssignString((ATL.StringData*)t_device, (ATL.StringData*)s_device);
+            NativeModule.AssignString((ATL.StringData*)((nint)t_device + (nint)4), (ATL.StringData*)((nint)s_device + (nint)4));
             *((long*)((nint)t_device + (nint)8)) = *((long*)((nint)s_device + (nint)8));
             *((byte*)((nint)t_device + (nint)16)) = *((byte*)((nint)s_device + (nint)16));
             *((byte*)((nint)t_device + (nint)17)) = *((byte*)((nint)s_device + (nint)17));
             *((byte*)((nint)t_device + (nint)18)) = *((byte*)((nint)s_device + (nint)18));
             *((short*)((nint)t_device + (nint)19)) = *((short*)((nint)s_device + (nint)19));
-            Module1.AssignString((ATL.StringData*)((nint)t_device + (nint)29), (ATL.StringData*)((nint)s_device + (nint)29));
+            NativeModule.AssignString((ATL.StringData*)((nint)t_device + (nint)29), (ATL.StringData*)((nint)s_device + (nint)29));
             *((long*)((nint)t_device + (nint)21)) = *((long*)((nint)s_device + (nint)21));
             if (copyCapaStatus)
             {
-                Module1.memcpy_s((void*)((nint)t_device + (nint)33), (uint)72, (void*)((nint)s_device + (nint)33), (uint)72);
+                NativeModule.memcpy_s((void*)((nint)t_device + (nint)33), (uint)72, (void*)((nint)s_device + (nint)33), (uint)72);
             }
             if (copyRaidStatus)
             {
-                Module1.memcpy_s((void*)((nint)t_device + (nint)105), (uint)164, (void*)((nint)s_device + (nint)105), (uint)164);
+                NativeModule.memcpy_s((void*)((nint)t_device + (nint)105), (uint)164, (void*)((nint)s_device + (nint)105), (uint)164);
             }
             if (copyDiskStatus)
             {
-                Module1.memcpy_s((void*)((nint)t_device + (nint)269), (uint)384, (void*)((nint)s_device + (nint)269), (uint)384);
+                NativeModule.memcpy_s((void*)((nint)t_device + (nint)269), (uint)384, (void*)((nint)s_device + (nint)269), (uint)384);
             }
         }
 

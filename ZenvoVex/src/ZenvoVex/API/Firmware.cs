@@ -49,7 +49,7 @@ namespace ZenvoVex.API
                     cmdPacket cmd;
                     for (int offset = 0; offset < image.Length; offset += CHUNK_LENGTH)
                     {
-                        Module1.SetupWriteCommand(&cmd, Module1.CMD_WRITE_FIRMWARE, (uint)Math.Min(CHUNK_LENGTH, image.Length - offset));
+                        NativeModule.SetupWriteCommand(&cmd, NativeModule.CMD_WRITE_FIRMWARE, (uint)Math.Min(CHUNK_LENGTH, image.Length - offset));
                         SetBigEndian(cmd.Cdb + 2, (uint)offset);
                         if (!Device.Execute(deviceNum, &cmd, buffer + offset))
                         {
@@ -58,7 +58,7 @@ namespace ZenvoVex.API
                         }
                         onProgress?.Invoke(offset * 100 / image.Length);
                     }
-                    Module1.SetupWriteCommand(&cmd, Module1.CMD_UPDATE_FIRMWARE, 0);
+                    NativeModule.SetupWriteCommand(&cmd, NativeModule.CMD_UPDATE_FIRMWARE, 0);
                     SetBigEndian(cmd.Cdb + 2, (uint)image.Length);
                     if (!Device.ExecuteAndReconnect(deviceNum, &cmd, null, Device.RECONNECT_TIME))
                     {
@@ -118,7 +118,7 @@ namespace ZenvoVex.API
             uint codeLength = ((((uint)tempBuffer[148] << 8) | tempBuffer[149]) << 8 | tempBuffer[150]) << 8 | tempBuffer[151];
             uint firstLength = codeLength < 61440u ? codeLength : 61440u;
 
-            uint crc = Module1.GetCrc32(tempBuffer + 176, firstLength);
+            uint crc = NativeModule.GetCrc32(tempBuffer + 176, firstLength);
             byte* storedCrc = tempBuffer + 155;
             for (int shift = 0; shift < 32; shift += 8)
             {
@@ -133,7 +133,7 @@ namespace ZenvoVex.API
                 return true;
             }
 
-            crc = Module1.GetCrc32(tempBuffer + 61616, codeLength - 61440u);
+            crc = NativeModule.GetCrc32(tempBuffer + 61616, codeLength - 61440u);
             storedCrc = tempBuffer + 171;
             for (int shift = 0; shift < 32; shift += 8)
             {

@@ -8,7 +8,7 @@ using Stubs;
 /// The functions of ZenvoVex's native module: the device table that EnumDevice fills, the
 /// command packets and what hands them to the enclosure, strings, memory and CRC-32.
 /// </summary>
-internal static unsafe class Module1
+internal static unsafe class NativeModule
 {
     internal const int MAX_DEVICES = 8;
 

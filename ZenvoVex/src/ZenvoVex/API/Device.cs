@@ -193,25 +193,25 @@ namespace ZenvoVex.API
         internal static unsafe void CopyDeviceTable(DEVICE_TABLE_* s_device, DEVICE_TABLE_* t_device, [MarshalAs(UnmanagedType.U1)] bool copyCapaStatus, [MarshalAs(UnmanagedType.U1)] bool copyRaidStatus, [MarshalAs(UnmanagedType.U1)] bool copyDiskStatus)
         {
             NativeModule.AssignString((ATL.StringData*)t_device, (ATL.StringData*)s_device);
-            NativeModule.AssignString((ATL.StringData*)((nint)t_device + (nint)4), (ATL.StringData*)((nint)s_device + (nint)4));
-            *((long*)((nint)t_device + (nint)8)) = *((long*)((nint)s_device + (nint)8));
-            *((byte*)((nint)t_device + (nint)16)) = *((byte*)((nint)s_device + (nint)16));
-            *((byte*)((nint)t_device + (nint)17)) = *((byte*)((nint)s_device + (nint)17));
-            *((byte*)((nint)t_device + (nint)18)) = *((byte*)((nint)s_device + (nint)18));
-            *((short*)((nint)t_device + (nint)19)) = *((short*)((nint)s_device + (nint)19));
-            NativeModule.AssignString((ATL.StringData*)((nint)t_device + (nint)29), (ATL.StringData*)((nint)s_device + (nint)29));
-            *((long*)((nint)t_device + (nint)21)) = *((long*)((nint)s_device + (nint)21));
+            NativeModule.AssignString((ATL.StringData*)((nint)t_device + 4), (ATL.StringData*)((nint)s_device + 4));
+            *((long*)((nint)t_device + 8)) = *((long*)((nint)s_device + 8));
+            *((byte*)((nint)t_device + 16)) = *((byte*)((nint)s_device + 16));
+            *((byte*)((nint)t_device + 17)) = *((byte*)((nint)s_device + 17));
+            *((byte*)((nint)t_device + 18)) = *((byte*)((nint)s_device + 18));
+            *((short*)((nint)t_device + 19)) = *((short*)((nint)s_device + 19));
+            NativeModule.AssignString((ATL.StringData*)((nint)t_device + 29), (ATL.StringData*)((nint)s_device + 29));
+            *((long*)((nint)t_device + 21)) = *((long*)((nint)s_device + 21));
             if (copyCapaStatus)
             {
-                NativeModule.memcpy_s((void*)((nint)t_device + (nint)33), (uint)72, (void*)((nint)s_device + (nint)33), (uint)72);
+                NativeModule.memcpy_s((void*)((nint)t_device + 33), 72, (void*)((nint)s_device + 33), 72);
             }
             if (copyRaidStatus)
             {
-                NativeModule.memcpy_s((void*)((nint)t_device + (nint)105), (uint)164, (void*)((nint)s_device + (nint)105), (uint)164);
+                NativeModule.memcpy_s((void*)((nint)t_device + 105), 164, (void*)((nint)s_device + 105), 164);
             }
             if (copyDiskStatus)
             {
-                NativeModule.memcpy_s((void*)((nint)t_device + (nint)269), (uint)384, (void*)((nint)s_device + (nint)269), (uint)384);
+                NativeModule.memcpy_s((void*)((nint)t_device + 269), 384, (void*)((nint)s_device + 269), 384);
             }
         }
 
@@ -219,13 +219,13 @@ namespace ZenvoVex.API
         {
             if (volumeStatus == 0)
             {
-                if (Mode == 15)
+                if (Mode == MODE_NO_RAID_SET)
                 {
                     volumeStatus = 255;
                 }
                 else if (Mode == 2)
                 {
-                    if ((((*((byte*)portStatus) == 3) && (*((byte*)((nint)portStatus + (nint)1)) == 0)) || ((*((byte*)((nint)portStatus + (nint)76)) == 3) && (*((byte*)((nint)portStatus + (nint)77)) == 0))) || ((*((byte*)((nint)portStatus + (nint)152)) == 3) && (*((byte*)((nint)portStatus + (nint)153)) == 0)))
+                    if ((((*((byte*)portStatus) == 3) && (*((byte*)((nint)portStatus + 1)) == 0)) || ((*((byte*)((nint)portStatus + 76)) == 3) && (*((byte*)((nint)portStatus + 77)) == 0))) || ((*((byte*)((nint)portStatus + 152)) == 3) && (*((byte*)((nint)portStatus + 153)) == 0)))
                     {
                         volumeStatus = 17;
                     }

@@ -87,7 +87,7 @@ namespace ZenvoVex.API
             int index = 0;
             do
             {
-                checksum = (ushort)((uint)(*(byte*)(index + (nint)tempBuffer)) + (uint)checksum);
+                checksum = (ushort)(tempBuffer[index] + checksum);
                 if (checksum > 256u)
                 {
                     checksum = (ushort)(checksum - 256u);
@@ -95,7 +95,7 @@ namespace ZenvoVex.API
                 index++;
             }
             while (index < 127);
-            return checksum == *(byte*)(tempBuffer + 127);
+            return checksum == tempBuffer[127];
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -104,7 +104,7 @@ namespace ZenvoVex.API
             ushort checksum = 0;
             for (int index = 128; index < 174; index++)
             {
-                checksum = (ushort)((uint)tempBuffer[index] + (uint)checksum);
+                checksum = (ushort)(tempBuffer[index] + checksum);
                 if (checksum > 256u)
                 {
                     checksum = (ushort)(checksum - 256u);
@@ -118,7 +118,7 @@ namespace ZenvoVex.API
             uint codeLength = ((((uint)tempBuffer[148] << 8) | tempBuffer[149]) << 8 | tempBuffer[150]) << 8 | tempBuffer[151];
             uint firstLength = codeLength < 61440u ? codeLength : 61440u;
 
-            uint crc = NativeModule.GetCrc32(tempBuffer + 176, firstLength);
+            uint crc = NativeModule.GetCrc32(tempBuffer + HEADER_LENGTH, firstLength);
             byte* storedCrc = tempBuffer + 155;
             for (int shift = 0; shift < 32; shift += 8)
             {

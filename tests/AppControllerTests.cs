@@ -62,7 +62,7 @@ namespace Tests
             controller.DeviceInfoUpdated = updated.Set;
             enclosure.SetDisk(2, "removed");
 
-            controller.StartMoniorDeviceStatus();
+            controller.StartMonitorDeviceStatus();
 
             Assert.True(updated.Wait(TimeSpan.FromSeconds(20)));
             IDevice device = controller.GetDeviceByIndex(0);

@@ -41,7 +41,7 @@ namespace GRaidConfigurator
         internal List<IDevice> devices = null;
         internal static string State { get; set; }
         static System.Timers.Timer timer;
-        private static System.Timers.Timer aTimer;
+        private static System.Timers.Timer deviceEventTimer;
 
 
         internal bool IsBusy
@@ -93,7 +93,7 @@ namespace GRaidConfigurator
                 {
                     rMode = 2;
                 }
-                success = API.ChangeMode((int) device.DeviceNum, rMode, raidsetName, device.GetNumDisks());
+                success = API.ChangeMode(device.DeviceNum, rMode, raidsetName, device.GetNumDisks());
 
             });
 
@@ -156,7 +156,7 @@ namespace GRaidConfigurator
             skipInstanceDeletionEvent = true;
             await Task.Run(() =>
             {
-                success = API.StartRebuild((int)device.DeviceNum, raidsetName, device.GetNumDisks(), sourceDiskId, targetDiskId);
+                success = API.StartRebuild(device.DeviceNum, raidsetName, device.GetNumDisks(), sourceDiskId, targetDiskId);
             });
             if (!success)
             {
@@ -167,7 +167,7 @@ namespace GRaidConfigurator
         }
 
         #region Monitor Changes
-        internal void StartMoniorDeviceStatus()
+        internal void StartMonitorDeviceStatus()
         {
             if (timer == null)
             {
@@ -207,7 +207,7 @@ namespace GRaidConfigurator
             StopMonitorDeviceStatus();
             API.CheckDeviceStatus(devices);
             DeviceInfoUpdated?.Invoke();
-            StartMoniorDeviceStatus();
+            StartMonitorDeviceStatus();
         }
 
         public event EventHandler<EventArrivedEventArgs> DeviceChanged;
@@ -267,10 +267,10 @@ namespace GRaidConfigurator
                 // Creation events still fall through.
                 if (skipInstanceDeletionEvent && e.NewEvent.ClassPath.ClassName != "__InstanceCreationEvent")
                 {
-                    if (aTimer != null)
+                    if (deviceEventTimer != null)
                     {
-                        aTimer.Stop();
-                        aTimer = null;
+                        deviceEventTimer.Stop();
+                        deviceEventTimer = null;
                     }
                     return;
                 }
@@ -279,7 +279,7 @@ namespace GRaidConfigurator
                 skipInstanceDeletionEvent = false;
                 // A pending debounce timer means a refresh is already scheduled, so further events in
                 // a burst are merged into that single refresh.
-                if (aTimer != null)
+                if (deviceEventTimer != null)
                     return;
 
                 // Stop Monitoring while changing is in process
@@ -287,19 +287,19 @@ namespace GRaidConfigurator
 
                 // Insertions wait 5 seconds so the enclosure can finish enumerating before the refresh
                 // runs. Removals refresh after 100 ms so a vanished device drops off quickly.
-                int intr = 5000;
+                int interval = 5000;
                 if (e.NewEvent.ClassPath.ClassName == "__InstanceDeletionEvent")
                 {
-                    intr = 100;
+                    interval = 100;
                 }
 
                 try
                 {
-                    aTimer = new System.Timers.Timer();
-                    aTimer.Elapsed += new ElapsedEventHandler(OnTimedDeviceEvent);
-                    aTimer.Interval = intr;
-                    aTimer.Enabled = true;
-                    aTimer.Start();
+                    deviceEventTimer = new System.Timers.Timer();
+                    deviceEventTimer.Elapsed += new ElapsedEventHandler(OnTimedDeviceEvent);
+                    deviceEventTimer.Interval = interval;
+                    deviceEventTimer.Enabled = true;
+                    deviceEventTimer.Start();
                 }
                 catch
                 {
@@ -308,18 +308,18 @@ namespace GRaidConfigurator
         }
 
         /// <summary>
-        /// Fires once per burst of plug events. It raises OnDeviceEvent and then clears aTimer so
-        /// that the next hardware event can schedule a new refresh.
+        /// Fires once per burst of plug events. It raises OnDeviceEvent and then clears
+        /// deviceEventTimer so that the next hardware event can schedule a new refresh.
         /// </summary>
         private void OnTimedDeviceEvent(object sender, ElapsedEventArgs e)
         {
             OnDeviceEvent?.Invoke();
             try
             {
-                if (aTimer != null)
+                if (deviceEventTimer != null)
                 {
-                    aTimer.Stop();
-                    aTimer = null;
+                    deviceEventTimer.Stop();
+                    deviceEventTimer = null;
                 }
             }
             catch
@@ -456,7 +456,7 @@ namespace GRaidConfigurator
             catch(ArgumentException ex)
             {
 
-                Console.WriteLine("Error: {0}", ex.Message.ToString());
+                Console.WriteLine("Error: {0}", ex.Message);
                 return false;
             }
             return true;

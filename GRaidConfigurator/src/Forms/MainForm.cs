@@ -113,7 +113,7 @@ namespace GRaidConfigurator.Forms
         {
             await controller.ScanForDevices();
             ShowDevices();
-            controller.StartMoniorDeviceStatus();
+            controller.StartMonitorDeviceStatus();
         }
 
         private IDevice SelectedDevice

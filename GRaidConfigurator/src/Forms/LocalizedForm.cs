@@ -53,9 +53,7 @@ namespace GRaidConfigurator.Forms
                     const float defaultDpi = 96;
                     using(Graphics graphics = CreateGraphics())
                     {
-                        float dpix = graphics.DpiX;
-                        float dpiy = graphics.DpiY;
-                        scalingFactor = dpiy / defaultDpi;
+                        scalingFactor = graphics.DpiY / defaultDpi;
                     }
                 } catch
                 {
@@ -81,14 +79,11 @@ namespace GRaidConfigurator.Forms
         /// </summary>
         protected void InvokeAction(Action callback)
         {
-            Action action = null;
             if(InvokeRequired)
             {
                 try
                 {
-                    if(action == null)
-                        action = () => callback.Invoke();
-                    Invoke(action);
+                    Invoke(callback);
                 } catch
                 {
 

@@ -150,11 +150,7 @@ namespace GRaidConfigurator.Updater
         {
             if (form != null && form.InvokeRequired)
             {
-                Action action = delegate ()
-                {
-                    callback();
-                };
-                form.Invoke(action);
+                form.Invoke(callback);
             }
             else
             {
@@ -270,11 +266,9 @@ namespace GRaidConfigurator.Updater
         }
         protected long Now()
         {
-            long retval = 0;
             long ticks = DateTime.UtcNow.Ticks - DateTime.Parse("01/01/1970 00:00:00").Ticks;
             ticks /= 10000000; //Convert windows ticks to seconds
-            retval = ticks;
-            return retval;
+            return ticks;
         }
         protected virtual bool CompareVersions(string v1, string v2)
         {
@@ -294,8 +288,8 @@ namespace GRaidConfigurator.Updater
 
         protected virtual void OnSkipUpdate()
         {
-            AppCastItem appCast = appcast.GetAppItem();
-            AppResources.SaveSetting("update_skipVersion", appCast.Version);
+            AppCastItem item = appcast.GetAppItem();
+            AppResources.SaveSetting("update_skipVersion", item.Version);
             CloseUpdatesForm();
         }
 
@@ -511,12 +505,12 @@ namespace GRaidConfigurator.Updater
         {
             try
             {
-                var downloadedMessageInfo = new DirectoryInfo(ExtractPath);
-                foreach (FileInfo file in downloadedMessageInfo.GetFiles())
+                var extractDirectory = new DirectoryInfo(ExtractPath);
+                foreach (FileInfo file in extractDirectory.GetFiles())
                 {
                     file.Delete();
                 }
-                foreach (DirectoryInfo folder in downloadedMessageInfo.GetDirectories())
+                foreach (DirectoryInfo folder in extractDirectory.GetDirectories())
                 {
                     folder.Delete(true);
                 }

@@ -67,8 +67,7 @@ namespace GRaidConfigurator.Updater
             }
 
 
-            string notes = GetReleaseNotes(item);
-            return notes;
+            return GetReleaseNotes(item);
         }
 
         public override bool HasNewerVersion
@@ -231,8 +230,6 @@ namespace GRaidConfigurator.Updater
 
         protected override void OnDownload()
         {
-            AppCastItem item = new AppCastItem();
-
             foreach (KeyValuePair<string, string> entry in FirmwareVersions)
             {
                 string type = entry.Value.Substring(0, 2);
@@ -297,11 +294,8 @@ namespace GRaidConfigurator.Updater
 
         protected DialogResult ShowFirmwareUpdateWarningMessage()
         {
-            DialogResult result = MessageBox.Show("1. Connect only ONE G-RAID with Thunderbolt at a time.\n2. DO NOT navigate to another screen during the update process.\n3. Make sure system DOES NOT go to sleep or turn off.\n\nAre you sure you want to continue?", "Firmware Update Warning:",
+            return MessageBox.Show("1. Connect only ONE G-RAID with Thunderbolt at a time.\n2. DO NOT navigate to another screen during the update process.\n3. Make sure system DOES NOT go to sleep or turn off.\n\nAre you sure you want to continue?", "Firmware Update Warning:",
             MessageBoxButtons.OKCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2);
-
-            return result;
-
         }
 
         protected override void OnInstallUpdate()
